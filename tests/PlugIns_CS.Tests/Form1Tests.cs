@@ -44,6 +44,17 @@ namespace PlugIns_CS.Tests
             System.AppDomain.CurrentDomain.SetData("result", form.Bounds);
         }
 
+        private static void ReadToolsMenu()
+        {
+            System.Collections.Generic.List<string> items = new System.Collections.Generic.List<string>();
+            foreach (System.Windows.Forms.MenuItem item in new Form1().Menu.MenuItems[1].MenuItems)
+            {
+                DynamicMenuItem plugIn = item as DynamicMenuItem;
+                items.Add(plugIn == null ? item.Text : item.Text + "|" + plugIn.AssemblyName + "|" + plugIn.ClassName);
+            }
+            System.AppDomain.CurrentDomain.SetData("result", items.ToArray());
+        }
+
         private static string SavedValue(string key)
         {
             System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
@@ -71,6 +82,29 @@ namespace PlugIns_CS.Tests
             System.Drawing.Rectangle bounds = new System.Drawing.Rectangle(120, 90, 450, 220);
             RunAsProgram(configPath, PlaceAndExit, bounds);
             Assert.Equal(bounds, RunAsProgram(configPath, Start, null));
+        }
+
+        [Fact]
+        public void ToolsListsThePlugInsOfTheConfigurationAfterASeparator()
+        {
+            Assert.Equal(new string[] {
+                "&Standard tool", "-",
+                "Calculator|Calculator.dll|Calculator.CalculatorTool",
+                "Notes|Notes.dll|Notes.NotesTool"},
+                RunAsProgram(configPath, ReadToolsMenu, null));
+        }
+
+        [Fact]
+        public void ToolsHoldsOnlyTheStandardToolWhenNoPlugInIsListed()
+        {
+            System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
+            xmlDoc.Load(configPath);
+            xmlDoc.SelectSingleNode("configuration/TypicalWinFormsApp/PlugIns").RemoveAll();
+            string emptyPath = System.IO.Path.GetTempFileName();
+            xmlDoc.Save(emptyPath);
+
+            Assert.Equal(new string[] { "&Standard tool" }, RunAsProgram(emptyPath, ReadToolsMenu, null));
+            System.IO.File.Delete(emptyPath);
         }
     }
 }
