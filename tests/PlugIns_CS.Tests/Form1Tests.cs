@@ -1,4 +1,3 @@
-using System;
 using Xunit;
 
 namespace PlugIns_CS.Tests
@@ -10,7 +9,7 @@ namespace PlugIns_CS.Tests
 
         // Runs a step in a new AppDomain that reads configFile, as Main's domain reads the
         // program's .config, and hands back what the step stored under "result".
-        private static object RunAsProgram(string configFile, CrossAppDomainDelegate step, object arg)
+        private static object RunAsProgram(string configFile, System.CrossAppDomainDelegate step, object arg)
         {
             System.AppDomainSetup setup = new System.AppDomainSetup();
             setup.ApplicationBase = System.AppDomain.CurrentDomain.BaseDirectory;
